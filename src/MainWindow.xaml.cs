@@ -33,67 +33,73 @@ namespace Zip995
                 Directory.CreateDirectory(tempDir);
                 string tempDirRoot = Path.GetFullPath(tempDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
-                // Extract the contents of the zip file into the temporary directory
-                using (FileStream fileStream = File.OpenRead(inputFilePath))
-                using (ZipInputStream zipStream = new ZipInputStream(fileStream))
+                try
                 {
-                    ZipEntry entry;
-                    while ((entry = zipStream.GetNextEntry()) != null)
+                    // Extract the contents of the zip file into the temporary directory
+                    using (FileStream fileStream = File.OpenRead(inputFilePath))
+                    using (ZipInputStream zipStream = new ZipInputStream(fileStream))
                     {
-                        string path = Path.GetFullPath(Path.Combine(tempDir, entry.Name));
-                        if (!path.StartsWith(tempDirRoot, StringComparison.OrdinalIgnoreCase))
+                        ZipEntry entry;
+                        while ((entry = zipStream.GetNextEntry()) != null)
                         {
-                            continue;
-                        }
-                        Directory.CreateDirectory(Path.GetDirectoryName(path));
-                        if (entry.IsDirectory)
-                        {
-                            continue;
-                        }
-                        using (FileStream outStream = File.Create(path))
-                        {
-                            byte[] buffer = new byte[4096];
-                            int readBytes;
-                            while ((readBytes = zipStream.Read(buffer, 0, buffer.Length)) > 0)
+                            string path = Path.GetFullPath(Path.Combine(tempDir, entry.Name));
+                            if (!path.StartsWith(tempDirRoot, StringComparison.OrdinalIgnoreCase))
                             {
-                                outStream.Write(buffer, 0, readBytes);
+                                continue;
+                            }
+                            Directory.CreateDirectory(Path.GetDirectoryName(path));
+                            if (entry.IsDirectory)
+                            {
+                                continue;
+                            }
+                            using (FileStream outStream = File.Create(path))
+                            {
+                                byte[] buffer = new byte[4096];
+                                int readBytes;
+                                while ((readBytes = zipStream.Read(buffer, 0, buffer.Length)) > 0)
+                                {
+                                    outStream.Write(buffer, 0, readBytes);
+                                }
                             }
                         }
                     }
-                }
 
-                // Zip the contents of the temporary directory with encryption
-                using (FileStream fileStream = File.Create(outputFilePath))
-                using (ZipOutputStream zipStream = new ZipOutputStream(fileStream))
-                {
-                    zipStream.SetLevel(9);
-                    zipStream.Password = password;
-
-                    foreach (var filePath in Directory.GetFiles(tempDir, "*", SearchOption.AllDirectories))
+                    // Zip the contents of the temporary directory with AES-256 encryption
+                    using (FileStream fileStream = File.Create(outputFilePath))
+                    using (ZipOutputStream zipStream = new ZipOutputStream(fileStream))
                     {
-                        FileInfo fileInfo = new FileInfo(filePath);
-                        ZipEntry entry = new ZipEntry(filePath.Substring(tempDir.Length + 1))
+                        zipStream.SetLevel(9);
+                        zipStream.Password = password;
+
+                        foreach (var filePath in Directory.GetFiles(tempDir, "*", SearchOption.AllDirectories))
                         {
-                            DateTime = fileInfo.LastWriteTime,
-                            Size = fileInfo.Length
-                        };
-                        zipStream.PutNextEntry(entry);
-                        byte[] buffer = new byte[4096];
-                        using (FileStream filestream = File.OpenRead(filePath))
-                        {
-                            int bytesRead;
-                            do
+                            FileInfo fileInfo = new FileInfo(filePath);
+                            ZipEntry entry = new ZipEntry(filePath.Substring(tempDir.Length + 1))
                             {
-                                bytesRead = filestream.Read(buffer, 0, buffer.Length);
-                                zipStream.Write(buffer, 0, bytesRead);
-                            } while (bytesRead > 0);
+                                DateTime = fileInfo.LastWriteTime,
+                                Size = fileInfo.Length,
+                                AESKeySize = 256
+                            };
+                            zipStream.PutNextEntry(entry);
+                            byte[] buffer = new byte[4096];
+                            using (FileStream filestream = File.OpenRead(filePath))
+                            {
+                                int bytesRead;
+                                do
+                                {
+                                    bytesRead = filestream.Read(buffer, 0, buffer.Length);
+                                    zipStream.Write(buffer, 0, bytesRead);
+                                } while (bytesRead > 0);
+                            }
+                            zipStream.CloseEntry();
                         }
-                        zipStream.CloseEntry();
                     }
                 }
-
-                // Clean up the temporary directory
-                Directory.Delete(tempDir, true);
+                finally
+                {
+                    // Clean up the temporary directory, also when extracting or zipping fails
+                    Directory.Delete(tempDir, true);
+                }
             });
         }
 
@@ -119,7 +125,16 @@ namespace Zip995
 
             string encryptedZipFilePath = System.IO.Path.Combine(srcDirectory, srcFilename + "-encrypted.zip");
 
-            await ExtractAndEncryptZipFile(zipFilePath, encryptedZipFilePath, PasswordBox.Text);
+            // Encrypt, and show a failure instead of letting it end the program
+            try
+            {
+                await ExtractAndEncryptZipFile(zipFilePath, encryptedZipFilePath, PasswordBox.Text);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not encrypt the zip file: " + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             // Exit the application
             Application.Current.Shutdown();
