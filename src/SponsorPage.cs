@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace Zip995
 {
@@ -36,8 +34,6 @@ namespace Zip995
                 await CheckForZip995Key.ShowSponsorPages(MyWebView);
 
                 MyWebView.Source = new Uri("http://www.sponsor-pages.example/promo/sponsor7.htm");
-
-                MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
                 Close();
             }
