@@ -6,16 +6,13 @@ namespace Zip995
     {
         protected override void OnStartup(StartupEventArgs e)
         {
-            // Create and show your main window
+            // Create and show the main window
             MainWindow mainWindow = new MainWindow();
 
             // Check for the zip file argument
             if (e.Args.Length > 0)
             {
-                string zipFilePath = e.Args[0];
-
-                // Set a property in your MainWindow or use a local variable
-                mainWindow.zipFilePath = zipFilePath;
+                mainWindow.zipFilePath = e.Args[0];
             }
 
             mainWindow.Show();
