@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 using System.IO;
 using System.Threading.Tasks;
 
@@ -68,7 +69,7 @@ namespace Zip995
                     using (FileStream fileStream = File.Create(outputFilePath))
                     using (ZipOutputStream zipStream = new ZipOutputStream(fileStream))
                     {
-                        zipStream.SetLevel(9);
+                        zipStream.SetLevel(Deflater.BEST_COMPRESSION);
                         zipStream.Password = password;
 
                         foreach (var filePath in Directory.GetFiles(tempDir, "*", SearchOption.AllDirectories))
