@@ -83,12 +83,12 @@ namespace Zip995
                             };
                             zipStream.PutNextEntry(entry);
                             byte[] buffer = new byte[4096];
-                            using (FileStream filestream = File.OpenRead(filePath))
+                            using (FileStream inStream = File.OpenRead(filePath))
                             {
                                 int bytesRead;
                                 do
                                 {
-                                    bytesRead = filestream.Read(buffer, 0, buffer.Length);
+                                    bytesRead = inStream.Read(buffer, 0, buffer.Length);
                                     zipStream.Write(buffer, 0, bytesRead);
                                 } while (bytesRead > 0);
                             }
